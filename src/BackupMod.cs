@@ -19,6 +19,22 @@ partial class BackupMod
   static string Folder;
   static VB.WaitingCls Wait = new VB.WaitingCls();
 
+  static void BackupFolder(string Src, string Dest)
+  {
+    Dest = PathEnd(Dest);
+    var DesFiles = IO.Directory.CreateDirectory(Dest).GetFiles();
+
+    foreach (var f in new IO.DirectoryInfo(Src).GetFiles())
+    {
+      var DesFile = FirstFile(DesFiles, f.Name);
+      if (f.Extension == ".records" && !Excluded(f.Name) && (DesFile == null || Hour(f.LastWriteTime) != Hour(DesFile.LastWriteTime)))
+      {
+        CopyRecords(f, Dest);
+      }
+      CopyBackup(f, DesFile, Dest);
+    }
+  }
+
   static void BackupFolders()
   {
     if (!string.IsNullOrEmpty(Folder))
