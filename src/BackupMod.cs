@@ -43,7 +43,7 @@ partial class BackupMod
 
       foreach (var f in GetFolderNames(AppFolder) )
       {
-        if (!"_carrier_cache_fonts_print_sync_temp".Contains(f))
+        if (!"_carrier_cache_fonts_print_sync_temp".Split('_').Contains(f))
         {
           BackupFolder($@"{AppFolder}\{f}", Folder + f);
         }

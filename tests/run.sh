@@ -8,12 +8,12 @@ check() { if eval "$2"; then P=$((P+1)); else F=$((F+1)); echo "FAIL: $1"; fi; }
 
 run && check "no argument: IndexOutOfRange is logged" 'grep -q IndexOutOfRangeException "$A/PP Log.log"'
 
-mkdir $A/data $A/cache; echo d > $A/data/d.txt; echo c > $A/cache/c.txt
+mkdir $A/data $A/cache $A/ca; echo d > $A/data/d.txt; echo e > $A/ca/e.txt; echo c > $A/cache/c.txt
 for f in a.txt x.records archive.records; do echo 1 > $A/$f; done
 ln -s nowhere $A/gone.txt
 run $B
 check "a locked file is logged by its full name" 'grep -q "$A/gone.txt" "$A/PP Log.log"'
-check "first backup copies files and data/, not cache/" '[ -f $B/a.txt -a -f $B/data/d.txt -a ! -e $B/cache ]'
+check "first backup copies files, data/ and ca/, not cache/" '[ -f $B/a.txt -a -f $B/data/d.txt -a -f $B/ca/e.txt -a ! -e $B/cache ]'
 
 rm $A/gone.txt
 echo 2 > $A/x.records; echo 2 > $A/archive.records; touch -d '-3 hours' $B/x.records $B/archive.records
